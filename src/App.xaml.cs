@@ -1,0 +1,19 @@
+using GalaSoft.MvvmLight.Threading;
+using System.Windows;
+
+namespace ValleVex
+{
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App : Application
+    {
+
+        public App()
+        {
+            // Needed before any CheckBeginInvokeOnUI call; it runs on the UI thread.
+            DispatcherHelper.Initialize();
+        }
+    }
+
+}
