@@ -658,7 +658,7 @@ namespace ValleVex.ViewModel
             {
                 try
                 {
-                    List<Task> tasks = new List<Task>();
+                    List<Task<Test>> tasks = new List<Task<Test>>();
 
                     Tests.ForEach(t =>
                     {
@@ -666,11 +666,12 @@ namespace ValleVex.ViewModel
 
                         TestResults.Add(testToRun);
 
-                        Task testTask = ExecuteTestAsync(_tokenSource.Token, testToRun);
+                        Task<Test> testTask = ExecuteTestAsync(_tokenSource.Token, testToRun);
                         tasks.Add(testTask);
                     });
 
-                    await Task.WhenAll(tasks);
+                    // Each failure of the round is logged once, when all of its tests have ended.
+                    Array.ForEach(await Task.WhenAll(tasks), LogTestResult);
                 }
 
                 catch (TaskCanceledException)
