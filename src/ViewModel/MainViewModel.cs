@@ -651,10 +651,11 @@ namespace ValleVex.ViewModel
             _Stopwatch = new Stopwatch();
             _Stopwatch.Start();
 
-            // A fresh source per start, since a cancelled one cannot be reset.
-            _tokenSource = new CancellationTokenSource();
+            // A fresh source per start, since a cancelled one cannot be reset. This run keeps its
+            // own, so a later start cannot revive it once StopTests has cancelled it.
+            CancellationTokenSource tokenSource = _tokenSource = new CancellationTokenSource();
 
-            while (!_tokenSource.IsCancellationRequested)
+            while (!tokenSource.IsCancellationRequested)
             {
                 try
                 {
@@ -678,6 +679,11 @@ namespace ValleVex.ViewModel
                 {
                    
                 }
+
+                // A stopped run ends here: StopTests has already torn down the timer and stopwatch
+                // and cleared IsBusy.
+                if (tokenSource.IsCancellationRequested)
+                    break;
 
                 // A single run stops the clock and takes a final stats snapshot, because the timer
                 // no longer ticks.
