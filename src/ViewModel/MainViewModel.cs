@@ -316,11 +316,11 @@ namespace ValleVex.ViewModel
             // Counts every entry, including tests still running.
             sb.AppendLine($"Tests Completed:{TestResults.Count()}");
             sb.AppendLine($"Tests Passed:{TestResults.Count(d => d.Success)}");
-            sb.AppendLine($"Tests Failed:{TestResults.Count(d => d.Success == false)}");
+            sb.AppendLine($"Tests Failed:{TestResults.Count(d => d.Success == false && !d.IsTestRunning)}");
             sb.AppendLine($"Tests Ended:{stop}");
 
             sb.AppendLine(seperator);
-            var failures = TestResults.Where(d => d.Success == false).ToList();
+            var failures = TestResults.Where(d => d.Success == false && !d.IsTestRunning).ToList();
 
             failures.ForEach(t => sb.AppendLine($"{t.TestDateTime.ToString("d")}, {t.TestDateTime.ToString("T")}, {t.Description}, {t.ResponseTimeInMilliseconds}, {t.Response}, Domain Blocked = {t.Domain}"));
 
@@ -748,7 +748,7 @@ namespace ValleVex.ViewModel
             Time = _Stopwatch.Elapsed;
 
             TestsPassed = TestResults.Count(d => d.Success == true);
-            TestsFailed = TestResults.Count(d => d.Success == false);
+            TestsFailed = TestResults.Count(d => d.Success == false && !d.IsTestRunning);
             TestsExecuted = TestResults.Count();
         }
 
