@@ -475,7 +475,7 @@ namespace ValleVex.ViewModel
 
         }
         /// <summary>
-        /// Stops the clock and clears the results and the pass/fail counts; the Tick handler is
+        /// Stops the clock and clears the results and the counts; the Tick handler is
         /// removed so the old timer cannot update the stats.
         /// </summary>
         private void Reset()
@@ -500,6 +500,7 @@ namespace ValleVex.ViewModel
 
             TestsPassed = 0;
             TestsFailed = 0;
+            TestsExecuted = 0;
 
             ToastHelper.ClearToasts();
         }
