@@ -417,9 +417,8 @@ namespace ValleVex.ViewModel
                 }
                 catch (System.Net.Sockets.SocketException el)
                 {
-                    // Compared by message text, so any other socket error falls through to
-                    // Firewall Blocking.
-                    if (el.Message == "No such host is known")
+                    // Any other socket error falls through to Firewall Blocking.
+                    if (el.SocketErrorCode == System.Net.Sockets.SocketError.HostNotFound)
                     {
                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
