@@ -351,9 +351,9 @@ namespace ValleVex.ViewModel
                 {
                     using (HttpRequestMessage httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, test.URL))
                     {
-                        // Cancellation or an HttpClient timeout throws TaskCanceledException here;
-                        // this method does not catch it, and it ends the round's WhenAll in
-                        // StartTests.
+                        // Cancellation or an HttpClient timeout throws TaskCanceledException here; a
+                        // timeout is checked below like a failed request, while a cancellation is
+                        // not caught and ends the round's WhenAll in StartTests.
                         HttpResponseMessage httpResponseMessage = await httpClient.SendAsync(httpRequestMessage, cancellationToken);
 
                         using (HttpResponseMessage httpResponse = httpResponseMessage)
@@ -384,7 +384,7 @@ namespace ValleVex.ViewModel
                     }
                 }
             }
-            catch (HttpRequestException)
+            catch (Exception ex) when (ex is HttpRequestException || (ex is TaskCanceledException && !cancellationToken.IsCancellationRequested))
             {
                 try
                 {
