@@ -388,7 +388,7 @@ namespace ValleVex.ViewModel
             {
                 try
                 {
-                    IPAddress[] ipAddrList = Dns.GetHostEntry(test.Domain).AddressList;
+                    IPAddress[] ipAddrList = (await Dns.GetHostEntryAsync(test.Domain)).AddressList;
 
                     Console.WriteLine("\nIP Address list :");
                     for (int i = 0; i < ipAddrList.Length; i++)
