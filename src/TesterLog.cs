@@ -49,10 +49,10 @@ namespace ValleVex
 
         public static void WriteSessionHeader()
         {
-            Version titanRVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
+            Version assemblyVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
 
 
-            WriteToLog($"{Environment.NewLine}{SessionSeparator}{Environment.NewLine}ValleVex v {titanRVersion} Starting up...{Environment.NewLine}{SessionSeparator}");
+            WriteToLog($"{Environment.NewLine}{SessionSeparator}{Environment.NewLine}ValleVex v {assemblyVersion} Starting up...{Environment.NewLine}{SessionSeparator}");
 
 
         }
