@@ -354,9 +354,7 @@ namespace ValleVex.ViewModel
                         // Cancellation or an HttpClient timeout throws TaskCanceledException here; a
                         // timeout is checked below like a failed request, while a cancellation is
                         // not caught and ends the round's WhenAll in StartTests.
-                        HttpResponseMessage httpResponseMessage = await httpClient.SendAsync(httpRequestMessage, cancellationToken);
-
-                        using (HttpResponseMessage httpResponse = httpResponseMessage)
+                        using (HttpResponseMessage httpResponse = await httpClient.SendAsync(httpRequestMessage, cancellationToken))
                         {
                             string content = await httpResponse.Content.ReadAsStringAsync();
 
