@@ -413,10 +413,10 @@ namespace ValleVex.ViewModel
                         }
 
                 }
-                catch (System.Net.Sockets.SocketException el)
+                catch (System.Net.Sockets.SocketException socketException)
                 {
                     // Any other socket error falls through to Firewall Blocking.
-                    if (el.SocketErrorCode == System.Net.Sockets.SocketError.HostNotFound)
+                    if (socketException.SocketErrorCode == System.Net.Sockets.SocketError.HostNotFound)
                     {
                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
